@@ -1,0 +1,153 @@
+using System;
+using System.Timers;
+using System.Threading;
+using System.IO;
+using log4net;
+using log4net.Config;
+using log4net.Util;
+using log4net.Repository;
+using log4net.Appender;
+using log4net.Layout;
+using System.Collections.Generic;
+using log4net.Util.TypeConverters;
+using log4net.Core;
+
+namespace Tlog4net
+{
+    public class RollingFileAppenderClean
+    {
+
+		//----------------------------------タイマー起動定義-begin-------------------------------
+		//バックアップファイル一斉削除タイマー
+
+		private static System.Timers.Timer dateCleanTimer = new System.Timers.Timer();//これをstaticでインスタンス化
+		public static string TimerStartTime {
+			get { return timerStartTime; }
+			set { timerStartTime = value; }
+		}
+		private static string timerStartTime = "00:00";
+		public RollingFileAppenderClean() {
+
+		}
+
+		//起動時一発チェック
+		public static void DateClean() {
+			DateCleanAction();
+		}
+
+		public static void DateCleanTimer() {
+			SetDateCleanEventTimerProp();
+			SetDateCleanEventTimer();
+		}
+
+		//Timerインスタンスのプロパティを設定
+		private static void SetDateCleanEventTimerProp() {
+			dateCleanTimer.Elapsed += new ElapsedEventHandler(DateCleanEvent);
+			dateCleanTimer.AutoReset = false;
+		}
+
+		//DateCleanEvent起動までのインターバル値を計算
+		private static void SetDateCleanEventTimer() {
+			if (dateCleanTimer == null) return;
+			double timer = 0;
+			try {
+				DateTime dt = DateTime.Parse(timerStartTime);
+				DateTime now = DateTime.Now;
+				TimeSpan interval = dt - now;
+				double lefthour = interval.TotalMilliseconds;
+				if (lefthour > 0) {
+					timer = lefthour;
+				}
+				else {
+					timer = lefthour + (60 * 60 * 24 * 1000);     //　AppConfigに指定された時間-現在時刻＋1日
+				}
+			}
+			catch (Exception) {
+				timer = Double.Parse("86400000");     //　処理できない場合 一日後
+			}
+
+			dateCleanTimer.Interval = timer;     //　タイマーインターバルセット
+			dateCleanTimer.Enabled = true;     //　有効化
+		}
+
+		//指定時刻にバックアップファイルを削除
+		private static void DateCleanEvent(Object sender, ElapsedEventArgs e) {
+			double mintimer = 0;
+			DateTime dt = DateTime.Now;
+			DateTime now;
+			try {
+				dt = DateTime.Parse(timerStartTime);
+				now = DateTime.Now;
+				TimeSpan interval = dt - now;
+				mintimer = interval.TotalMilliseconds;
+			}
+			catch (Exception) {
+				Thread.Sleep(1000);
+				SetDateCleanEventTimer();
+				return;     //　処理できない場合は実施せずに時間取得
+			}
+
+
+			if (mintimer > 1000*60*3) {	//	　3分以上は早い
+				Thread.Sleep(1000);
+				SetDateCleanEventTimer();
+				return;
+			}
+			while (mintimer > 0) {	//	　時間経過まで実行待ち
+				Thread.Sleep(10*1000);
+				now = DateTime.Now;
+				mintimer = (dt - now).TotalMilliseconds;
+			}
+
+			DateCleanAction();
+
+			Thread.Sleep(1000);
+			SetDateCleanEventTimer();
+		}
+
+		private static void DateCleanAction() {
+			List<RollingFileAppender> appenderList = new List<RollingFileAppender>();
+			//初期化前のAppenderの場合、以下で取得できない
+			foreach (ILoggerRepository rep in LogManager.GetAllRepositories()) {
+				foreach (IAppender order in rep.GetAppenders()) {
+					RollingFileAppender roollingFileAppender = order as log4net.Appender.RollingFileAppender;
+					if (roollingFileAppender != null && roollingFileAppender.RollingStyle == log4net.Appender.RollingFileAppender.RollingMode.Date) {
+						if (roollingFileAppender.MaxSizeRollBackups > 0) {
+							appenderList.Add(roollingFileAppender);
+						}
+					}
+				}
+			}
+			if (appenderList.Count == 0) return;
+			foreach (RollingFileAppender appender in appenderList) {
+				try {
+					DateCleanAction(appender);
+				}
+				catch(Exception) {
+				}
+			}
+		}
+
+		private static void DateCleanAction(RollingFileAppender appender) {
+			String myFile = appender.File;
+			int maxSizeRollBackups = appender.MaxSizeRollBackups;
+			string[] files = Directory.GetFiles(Path.GetDirectoryName(myFile), "*", SearchOption.TopDirectoryOnly);
+			DateTime compDt;
+			compDt = DateTime.Now;
+			compDt = compDt.AddDays(maxSizeRollBackups * (-1));
+			compDt = DateTime.Parse(compDt.ToString("yyyy/MM/dd"));
+			foreach (string file in files) {
+				//パフォーマンス上最初からファイル日付名は取らない
+				try {
+					DateTime lastTime = File.GetCreationTime(file);
+
+					if (compDt > lastTime) { //基準日より古い場合ファイルを削除
+						System.IO.File.Delete(file);
+					}
+				}
+				catch (Exception) {
+				}
+			}
+		}
+	}
+}
