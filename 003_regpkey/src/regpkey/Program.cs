@@ -179,7 +179,15 @@ namespace regpkey
             else if (args[0] == "-d")
             {
                 logger.Info("プロダクトキー登録日読込を開始します。");
-                return (int)ResultCodes.ResultCode.UnexpectedError;
+                string pDate = new RegKeyAccess().PdateRead();
+                if (string.IsNullOrEmpty(pDate))
+                {
+                    logger.Info("プロダクトキーが未登録です。");
+                    ReturnConsoleManager.ReturnReadResult(ResultCodes.ResultCode.Blankkey, string.Empty, 0, null);
+                    return (int)ResultCodes.ResultCode.UnexpectedError;
+                }
+                Console.WriteLine(pDate);
+                return (int)ResultCodes.ResultCode.Complete;
             }
             //指定引数に誤りがあれば、説明書き（ヘルプ）
             else
