@@ -104,9 +104,8 @@ namespace AlohaTests
                 engine.Join();
 
                 // エンジン停止中: 何も送らない
-                accept = listener.AcceptTcpClientAsync();
                 main.Invoke(null, new object[] { new[] { "kill" } });
-                Assert.False(accept.Wait(1000));
+                Assert.False(listener.Pending());
             }
             finally
             {
