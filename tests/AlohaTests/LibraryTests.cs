@@ -1,6 +1,4 @@
-using System.Diagnostics;
 using System.IO;
-using CustomAction;
 using log4net;
 using log4net.Appender;
 using log4net.Config;
@@ -35,11 +33,8 @@ namespace AlohaTests
             string[] lines;
             foreach (string args in new[] { "", "/u " })
             {
-                var info = new ProcessStartInfo("mono", "/usr/lib/mono/4.5/installutil.exe " + args + "CustomInstaller.dll");
-                info.WorkingDirectory = Path.GetDirectoryName(typeof(ShortcutClear).Assembly.Location);   // 「/」で始まる引数はオプションと見なされる
-                info.UseShellExecute = false;
-                info.RedirectStandardOutput = true;
-                Assert.Equal(0, Run.Exit(Process.Start(info), out lines));
+                // 「/」で始まる引数はオプションと見なされるので、DLL のフォルダで名前だけを渡す
+                Assert.Equal(0, Run.Exit(Run.Start("/usr/lib/mono/4.5/installutil.exe", args + "CustomInstaller.dll", Run.BinDir), out lines));
                 Assert.Contains(args == "" ? "M: OnCommitted" : "M: OnAfterUninstall", lines);
             }
         }

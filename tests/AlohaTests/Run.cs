@@ -26,7 +26,7 @@ namespace AlohaTests
         }
 
         /// <summary>
-        /// テスト出力フォルダのプログラムを mono で起動します
+        /// テスト出力フォルダ (または絶対パス) のプログラムを mono で起動します
         /// </summary>
         public static Process Start(string exe, string args, string workDir, string registryPath = null)
         {
