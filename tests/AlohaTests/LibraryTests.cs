@@ -53,11 +53,17 @@ namespace AlohaTests
             appender.ActivateOptions();
             BasicConfigurator.Configure(LogManager.CreateRepository("DateCleanTimerTest"), appender);
 
-            string oldFile = Path.Combine(dir, "old.log");
-            string newFile = Path.Combine(dir, "new.log");
+            // 古いバックアップだけが消え、新しいバックアップ・他のファイル・出力中のログは残る
+            string oldFile = Path.Combine(dir, "Test" + System.DateTime.Now.AddDays(-5).ToString(appender.DatePattern));
+            string newFile = Path.Combine(dir, "Test" + System.DateTime.Now.AddDays(-1).ToString(appender.DatePattern));
+            string otherFile = Path.Combine(dir, "Test.txt");
             File.WriteAllText(oldFile, "old");
-            File.SetLastWriteTime(oldFile, System.DateTime.Now.AddDays(-5));
             File.WriteAllText(newFile, "new");
+            File.WriteAllText(otherFile, "other");
+            foreach (string file in new[] { oldFile, otherFile, appender.File })
+            {
+                File.SetLastWriteTime(file, System.DateTime.Now.AddDays(-5));
+            }
 
             Tlog4net.RollingFileAppenderClean.TimerStartTime = System.DateTime.Now.AddSeconds(3).ToString("HH:mm:ss");
             Tlog4net.RollingFileAppenderClean.DateCleanTimer();
@@ -69,6 +75,8 @@ namespace AlohaTests
             }
             Assert.False(File.Exists(oldFile));
             Assert.True(File.Exists(newFile));
+            Assert.True(File.Exists(otherFile));
+            Assert.True(File.Exists(appender.File));
         }
     }
 }

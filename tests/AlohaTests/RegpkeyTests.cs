@@ -95,17 +95,21 @@ namespace AlohaTests
         {
             string logDir = Path.Combine(Run.BinDir, "Log", "regpkey");
             Directory.CreateDirectory(logDir);
-            string oldFile = Path.Combine(logDir, "regpkey_old.log");
-            string newFile = Path.Combine(logDir, "regpkey_new.log");
+            string oldFile = Path.Combine(logDir, "regpkey" + DateTime.Now.AddDays(-31).ToString("'_'yyyyMMdd'.log'"));
+            string newFile = Path.Combine(logDir, "regpkey" + DateTime.Now.AddDays(-1).ToString("'_'yyyyMMdd'.log'"));
+            string otherFile = Path.Combine(logDir, "memo.txt");
             File.WriteAllText(oldFile, "old");
-            File.SetLastWriteTime(oldFile, DateTime.Now.AddDays(-31));
             File.WriteAllText(newFile, "new");
+            File.WriteAllText(otherFile, "other");
+            File.SetLastWriteTime(oldFile, DateTime.Now.AddDays(-31));
+            File.SetLastWriteTime(otherFile, DateTime.Now.AddDays(-31));
 
             string[] lines;
             Regpkey("-r", Run.TempDir(), out lines);
 
             Assert.False(File.Exists(oldFile));
             Assert.True(File.Exists(newFile));
+            Assert.True(File.Exists(otherFile));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Timers;
 using System.Threading;
 using System.IO;
+using System.Globalization;
 using log4net;
 using log4net.Config;
 using log4net.Util;
@@ -131,7 +132,10 @@ namespace Tlog4net
 		private static void DateCleanAction(RollingFileAppender appender) {
 			String myFile = appender.File;
 			int maxSizeRollBackups = appender.MaxSizeRollBackups;
-			string[] files = Directory.GetFiles(Path.GetDirectoryName(myFile), "*", SearchOption.TopDirectoryOnly);
+			//バックアップのファイル名は、出力中のファイル名から日付部分を除いた名前＋日付
+			string baseName = Path.GetFileName(myFile);
+			if (!appender.StaticLogFileName) baseName = baseName.Substring(0, baseName.Length - DateTime.Now.ToString(appender.DatePattern, DateTimeFormatInfo.InvariantInfo).Length);
+			string[] files = Directory.GetFiles(Path.GetDirectoryName(myFile), baseName + "*", SearchOption.TopDirectoryOnly);
 			DateTime compDt;
 			compDt = DateTime.Now;
 			compDt = compDt.AddDays(maxSizeRollBackups * (-1));
@@ -139,6 +143,9 @@ namespace Tlog4net
 			foreach (string file in files) {
 				//パフォーマンス上最初からファイル日付名は取らない
 				try {
+					//出力中のファイルと、名前＋日付でない他のファイルは削除しない
+					DateTime nameDt;
+					if (file == myFile || !DateTime.TryParseExact(Path.GetFileName(file).Substring(baseName.Length), appender.DatePattern, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out nameDt)) continue;
 					DateTime lastTime = File.GetCreationTime(file);
 
 					if (compDt > lastTime) { //基準日より古い場合ファイルを削除

@@ -1,6 +1,7 @@
 using log4net.Appender;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Timers;
 using System.Threading;
@@ -148,8 +149,14 @@ namespace Tlog4net
               string targetDir = Path.GetDirectoryName(appender.File);
                 int savePeriodDays = appender.MaxSizeRollBackups;
 
-                // 指定フォルダ配下のファイルを巡回する
-                string[] logFiles = Directory.GetFiles(targetDir , "*", SearchOption.TopDirectoryOnly);
+                // バックアップのファイル名は、出力中のファイル名から日付部分を除いた名前＋日付
+                string baseName = Path.GetFileName(appender.File);
+                if (!appender.StaticLogFileName) {
+                    baseName = baseName.Substring(0, baseName.Length - DateTime.Now.ToString(appender.DatePattern, DateTimeFormatInfo.InvariantInfo).Length);
+                }
+
+                // 指定フォルダ配下のバックアップを巡回する
+                string[] logFiles = Directory.GetFiles(targetDir , baseName + "*", SearchOption.TopDirectoryOnly);
 
                 // 削除対象になる日付を算出
                 DateTime limitDate;
@@ -159,6 +166,11 @@ namespace Tlog4net
 
                 foreach (string file in logFiles) {
                     try {
+                        // 出力中のファイルと、名前＋日付でない他のファイルは削除しない
+                        DateTime nameDate;
+                        if (file == appender.File || !DateTime.TryParseExact(Path.GetFileName(file).Substring(baseName.Length), appender.DatePattern, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out nameDate)) {
+                            continue;
+                        }
                         DateTime logFileDate = File.GetCreationTime(file);
                         if (limitDate > logFileDate) {
                             // 削除処理
