@@ -33,7 +33,7 @@ namespace regpkey
                 mutex.Close();
                 mutex = null;
 
-                return 99;
+                return (int)ResultCodes.ResultCode.UnexpectedError;
             }
 
             // log4Net設定ファイル読込み
