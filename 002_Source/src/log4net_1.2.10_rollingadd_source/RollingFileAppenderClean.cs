@@ -55,12 +55,12 @@ namespace Tlog4net
 				DateTime dt = DateTime.Parse(timerStartTime);
 				DateTime now = DateTime.Now;
 				TimeSpan interval = dt - now;
-				double lefthour = interval.TotalMilliseconds;
-				if (lefthour > 0) {
-					timer = lefthour;
+				double leftMsec = interval.TotalMilliseconds;
+				if (leftMsec > 0) {
+					timer = leftMsec;
 				}
 				else {
-					timer = lefthour + (60 * 60 * 24 * 1000);     //　AppConfigに指定された時間-現在時刻＋1日
+					timer = leftMsec + (60 * 60 * 24 * 1000);     //　AppConfigに指定された時間-現在時刻＋1日
 				}
 			}
 			catch (Exception) {
@@ -110,11 +110,11 @@ namespace Tlog4net
 			List<RollingFileAppender> appenderList = new List<RollingFileAppender>();
 			//初期化前のAppenderの場合、以下で取得できない
 			foreach (ILoggerRepository rep in LogManager.GetAllRepositories()) {
-				foreach (IAppender order in rep.GetAppenders()) {
-					RollingFileAppender roollingFileAppender = order as log4net.Appender.RollingFileAppender;
-					if (roollingFileAppender != null && roollingFileAppender.RollingStyle == log4net.Appender.RollingFileAppender.RollingMode.Date) {
-						if (roollingFileAppender.MaxSizeRollBackups > 0) {
-							appenderList.Add(roollingFileAppender);
+				foreach (IAppender appender in rep.GetAppenders()) {
+					RollingFileAppender rollingFileAppender = appender as log4net.Appender.RollingFileAppender;
+					if (rollingFileAppender != null && rollingFileAppender.RollingStyle == log4net.Appender.RollingFileAppender.RollingMode.Date) {
+						if (rollingFileAppender.MaxSizeRollBackups > 0) {
+							appenderList.Add(rollingFileAppender);
 						}
 					}
 				}
