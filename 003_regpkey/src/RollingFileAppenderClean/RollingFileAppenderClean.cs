@@ -70,14 +70,14 @@ namespace Tlog4net
         }
         private static void DateCleanEvent(object sender, ElapsedEventArgs e) {
             double targetTimeMsec = 0;
-            DateTime timerId = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             DateTime now;
             TimeSpan diff;
 
             try {
-                timerId = DateTime.Parse(timerStartTime);
+                startTime = DateTime.Parse(timerStartTime);
                 now = DateTime.Now;
-                diff = timerId - now;
+                diff = startTime - now;
                 targetTimeMsec = diff.TotalMilliseconds;
 
             }
@@ -105,7 +105,7 @@ namespace Tlog4net
             while (targetTimeMsec > 0) {
                 Thread.Sleep(1000 * 10);
                 now = DateTime.Now;
-                targetTimeMsec = (timerId - now).TotalMilliseconds;
+                targetTimeMsec = (startTime - now).TotalMilliseconds;
  
             }
             DateCleanAction();
